@@ -1,0 +1,2 @@
+<%@ Control Language="C#" Inherits="GalvoRix.ActiveFieldProperties" %>
+<asp:Panel ID="MainPanel" runat="server" />
