@@ -1,12 +1,14 @@
 #!/usr/bin/env bash
-# Builds everything and runs every test: in-process, and over HTTP against the example site started on a free port.
+# Builds everything and runs every test: in-process, and over HTTP against the example site started on a free port,
+# with the tests' own behind-the-licence page added to it for the run.
 set -eu
 cd "$(dirname "$0")"
 dotnet build tests/ActiveField.Tests.csproj -nologo -v quiet
+cp tests/site/BehindLicence.aspx example/
 port=$(python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')
 PORT=$port bash example/start.sh > /tmp/activefield-site.log 2>&1 &
 site=$!
-trap 'kill $site; wait $site' EXIT
+trap 'kill $site; wait $site; rm -f example/BehindLicence.aspx' EXIT
 for i in $(seq 60); do
 	curl -sf -o /dev/null "http://127.0.0.1:$port/" && break
 	sleep 1

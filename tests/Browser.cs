@@ -7,6 +7,9 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 
+// One request at a time: ActiveField keeps settings being edited in static dictionaries, which concurrent saves would corrupt
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>
 /// A browser of the example site (started by test.sh at SITE_URL): one session, the page last loaded and its form's values.
 /// </summary>
@@ -16,6 +19,7 @@ public class Browser
 	readonly CookieContainer cookies = new CookieContainer();
 	readonly Dictionary<string, string> form = new Dictionary<string, string>();
 	readonly Dictionary<string, string> buttons = new Dictionary<string, string>();
+	readonly Dictionary<string, string> checkboxes = new Dictionary<string, string>();
 	readonly List<string> names = new List<string>();
 	public string Url;
 	public string Html;
@@ -26,7 +30,7 @@ public class Browser
 
 	// The full name of a form control whose name is, or ends with $, the one given
 	public string Name(string name) {
-		string found = names.FirstOrDefault(n => n == name || n.EndsWith("$" + name));
+		string found = names.FirstOrDefault(n => n == name || n.EndsWith("$" + name) || n.StartsWith(name + "$"));
 		if (found == null)
 			throw new ArgumentException("No control " + name + " on " + Url);
 		return found;
@@ -38,12 +42,12 @@ public class Browser
 		return value;
 	}
 
-	// Sets a control's posted value: a radio's group to the radio's value, a checkbox to "on" or null
+	// Sets a control's posted value: a radio's group to the radio's value, a checkbox to "on" (its value) or null
 	public Browser Set(string name, string value) {
 		if (value == null)
 			form.Remove(Name(name));
 		else
-			form[Name(name)] = value;
+			form[Name(name)] = (value == "on" && checkboxes.ContainsKey(Name(name))) ? checkboxes[Name(name)] : value;
 		return this;
 	}
 
@@ -85,6 +89,7 @@ public class Browser
 		}
 		form.Clear();
 		buttons.Clear();
+		checkboxes.Clear();
 		names.Clear();
 		foreach (Match m in Regex.Matches(Html, @"<(input|select|textarea)\b([^>]*)>(?:(.*?)</\1>)?", RegexOptions.Singleline)) {
 			Dictionary<string, string> a = Attributes(m.Groups[2].Value);
@@ -101,8 +106,13 @@ public class Browser
 					form[name] = Attributes(option.Groups[1].Value)["value"];
 			} else if (type == "submit" || type == "button")
 				buttons[name] = a["value"];
-			else if ((type != "checkbox" && type != "radio") || a.ContainsKey("checked"))
-				form[name] = a.ContainsKey("value") ? a["value"] : "on";
+			else {
+				string value = a.ContainsKey("value") ? a["value"] : type == "checkbox" ? "on" : "";
+				if (type == "checkbox")
+					checkboxes[name] = value;
+				if ((type != "checkbox" && type != "radio") || a.ContainsKey("checked"))
+					form[name] = value;
+			}
 		}
 		foreach (Match m in Regex.Matches(Html, @"__doPostBack\((?:'|&#39;)([^'&]+)"))
 			names.Add(m.Groups[1].Value);

@@ -660,7 +660,7 @@ namespace GalvoRix
 		/// does not support value type
 		/// </remarks>
 		public override string GetFieldValueAsHtml(object value) {
-			if (value == null) {
+			if ((value == null) || (new BusinessQueryValue(value.ToString()).SavedValue == "")) {
 				return "";
 			} else {
 				BusinessQueryValue fieldVat = new BusinessQueryValue(value.ToString());

@@ -286,6 +286,7 @@ namespace GalvoRix {
                    
 				    XmlDocument x = new XmlDocument();
 					BusinessQueryValue activeValue = new BusinessQueryValue(ItemFieldValue.ToString());
+                    if (activeValue.SavedValue == "") { return; }
                     
 					switch (MyField.DisplayType)
                     {
@@ -1141,6 +1142,7 @@ row.style.display = 'none';
                                 HttpWebResponse myWebResponse = (HttpWebResponse)myWebRequest.GetResponse();
                                 System.IO.StreamReader sr = new System.IO.StreamReader(myWebResponse.GetResponseStream());
                                 returnFeed = sr.ReadToEnd();
+                                myWebResponse.Close();
                                 Page.Cache[uniqueFieldID] = returnFeed;
                                 returnFeed = ArkContext.Instance.Transform(returnFeed, MyField.XSLT);
                             } catch {
@@ -1245,6 +1247,7 @@ row.style.display = 'none';
                             } else {
                                 returnDefaultValue = sr.ReadToEnd();
                             }
+                            myWebResponse.Close();
                         } catch {
                             returnDefaultValue = "";
                         }
@@ -1291,7 +1294,7 @@ row.style.display = 'none';
             if (ex == null) { return ""; }
             return 
                 "<b>Error:</b> <div>" + ex.Message.Replace("\n", "<br />\n") + "</div>" +
-                "<div style='border-bottom: solid 1px #000000; padding-left: 20px;'>" + ex.StackTrace.Replace("\n", "<br />\n") + "</div>" +
+                "<div style='border-bottom: solid 1px #000000; padding-left: 20px;'>" + (ex.StackTrace ?? "").Replace("\n", "<br />\n") + "</div>" +
                 "\n" + GetExceptionHtml(ex.InnerException) + "<br />";
         }
 
