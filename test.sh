@@ -4,11 +4,11 @@
 set -eu
 cd "$(dirname "$0")"
 dotnet build tests/ActiveField.Tests.csproj -nologo -v quiet
-cp tests/site/BehindLicence.aspx example/
+cp tests/site/* example/
 port=$(python3 -c 'import socket; s = socket.socket(); s.bind(("127.0.0.1", 0)); print(s.getsockname()[1])')
 PORT=$port bash example/start.sh > /tmp/activefield-site.log 2>&1 &
 site=$!
-trap 'kill $site; wait $site; rm -f example/BehindLicence.aspx' EXIT
+trap 'kill $site; wait $site; rm -f example/BehindLicence.aspx example/shades.xml' EXIT
 for i in $(seq 60); do
 	curl -sf -o /dev/null "http://127.0.0.1:$port/" && break
 	sleep 1

@@ -91,7 +91,7 @@ public class Browser
 		buttons.Clear();
 		checkboxes.Clear();
 		names.Clear();
-		foreach (Match m in Regex.Matches(Html, @"<(input|select|textarea)\b([^>]*)>(?:(.*?)</\1>)?", RegexOptions.Singleline)) {
+		foreach (Match m in Regex.Matches(Html, @"<(input|select|textarea)\b((?:""[^""]*""|'[^']*'|[^>""'])*)>(?:(.*?)</\1>)?", RegexOptions.Singleline)) {
 			Dictionary<string, string> a = Attributes(m.Groups[2].Value);
 			if (!a.ContainsKey("name") || a.ContainsKey("disabled"))
 				continue;
