@@ -109,4 +109,14 @@ public class OptionsTests
 		Assert.Equal("Red Green Blue Red ", shown);
 		Assert.Equal("Green", Listed(form.Click("Save")));
 	}
+
+	[Fact]
+	public void TypeAheadListsEarlierValuesAndTheScriptIsServed() {
+		string list;
+		Browser form = NewForm(out list, "ctlDisplayType", "ctlDisplayTextBox", "ctlMaxHeight", "60px", "ctlTypeAhead", "on");
+		form.Set("c", "Bank of York\nABC").Click("Save").Open("BehindLicence.aspx?List=" + list).Set("c", "ABC").Click("Save").Open("BehindLicence.aspx?List=" + list);
+		Assert.Contains("<script type=\"text/javascript\" src=\"/_layouts/ActiveField/ActiveField.js\"></script>", form.Html);
+		Assert.Contains("document.getElementById('ColourField_ctl00_c').typeahead[0] = 'Bank of York';document.getElementById('ColourField_ctl00_c').typeahead[1] = 'ABC';\n</script>", form.Html.Replace("\r", ""));
+		Assert.Contains("function TypeAhead(textbox, promptDiv)", form.Open("_layouts/ActiveField/ActiveField.js").Html);
+	}
 }

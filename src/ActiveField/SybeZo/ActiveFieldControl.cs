@@ -485,7 +485,7 @@ namespace GalvoRix {
                         Hashtable taAdded = new Hashtable();
                         foreach (SPListItem item in List.Items)
                         {
-                            string taString = (item[Field.Id] as string);
+                            string taString = (item[Field.Id] == null) ? null : new BusinessQueryValue(item[Field.Id].ToString()).SavedValue;
 
                             if (taString != null)
                             {
