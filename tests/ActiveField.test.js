@@ -58,3 +58,20 @@ test('CoverPageOnPostBack covers the window', () => {
     assert.strictEqual(cover.style.width, '100%');
     assert.strictEqual(cover.style.height, '100%');
 });
+
+test("The editor's script shows and hides settings by display type and data source, collapses sections and toggles multi-line boxes", async () => {
+    const response = await fetch(new URL('Column.aspx', process.env.SITE_URL || 'http://127.0.0.1:8080/'));
+    const { window } = new JSDOM(await response.text(), { runScripts: 'dangerously' });
+    const shown = id => window.document.getElementById(id).style.display != 'none';
+    const click = id => window.document.getElementById('ctl01_' + id).click();
+    assert.deepStrictEqual([shown('ctlWebServiceURL_Div'), shown('ctlSQLQuery_Div'), shown('ctlTypeAhead_Div'), shown('ctlTextMask_Div')], [true, false, false, false]);
+    click('ctlDisplayTextBox');
+    assert.deepStrictEqual([shown('ctlWebServiceURL_Div'), shown('ctlXSLT_Div'), shown('ctlTypeAhead_Div'), shown('ctlTextMask_Div'), shown('ctlPostBack_Outer')], [false, false, true, true, false]);
+    click('ctlDisplayDropDown');
+    click('ctlDataSourceTypeSQL');
+    assert.deepStrictEqual([shown('ctlWebServiceURL_Div'), shown('ctlSQLQuery_Div'), shown('ctlSQLConnectionString_Div')], [false, true, true]);
+    window.ToggleSection('secDataSource');
+    assert.strictEqual(shown('secDataSource_Content'), false);
+    window.ToggleParsedField('ctlXSLT_Toggle', 'ctl01_ctlXSLT');
+    assert.strictEqual(window.document.getElementById('ctl01_ctlXSLT').style.height, '200px');
+});
