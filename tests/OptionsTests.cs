@@ -20,6 +20,8 @@ public class OptionsTests
 			Assert.Contains("<span class='ms-formvalidation'>You must specify a value for this required field.</span>", form.Html);
 			Assert.DoesNotContain("<td class=\"value\">", form.Open("Default.aspx?List=" + list).Html);
 		}
+		Browser button = NewForm(out list, "ctlWebServiceURL", Feed, "ctlDisplayType", "ctlDisplayButton", "Required", "on");
+		Assert.Equal("Red", Listed(button.Click("Save")));
 	}
 
 	[Fact]
@@ -84,11 +86,12 @@ public class OptionsTests
 	[Fact]
 	public void SettingsWrittenAsXslReadOtherFields() {
 		string list = Guid.NewGuid().ToString("N");
-		EditorTests.NewColumn(list, "First", "ctlFieldIdSuffix", "a", "ctlWebServiceURL", Feed, "ctlAutoPostBack", "on");
+		EditorTests.NewColumn(list, "First", "ctlFieldIdSuffix", "a", "ctlWebServiceURL", Feed, "ctlAutoPostBack", "on", "ctlCoverPageOnPostBack", "on");
 		string url = Text("<xsl:choose><xsl:when test=\"/root/field[@name='a']/select/option/@value = 'blue'\">" + Browser.Site + "shades.xml</xsl:when><xsl:otherwise>" + Feed + "</xsl:otherwise></xsl:choose>");
 		EditorTests.NewColumn(list, "Second", "ctlFieldIdSuffix", "b", "ctlWebServiceURL", url, "ctlToolTip", Text("After <xsl:value-of select=\"/root/field[@name='a']\"/>"));
 		Browser form = new Browser().Open("BehindLicence.aspx?List=" + list);
 		Assert.Contains("<option value=\"green\">Green</option>", form.Html.Substring(form.Html.IndexOf("SecondField")));
+		Assert.Contains("onchange=\"CoverPageOnPostBack(this);setTimeout(&#39;__doPostBack(\\&#39;FirstField$ctl00$a\\&#39;", form.Html);
 
 		form.Set("a", "blue").PostBack("a");
 		string second = form.Html.Substring(form.Html.IndexOf("SecondField"));

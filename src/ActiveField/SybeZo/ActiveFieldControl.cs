@@ -168,7 +168,7 @@ namespace GalvoRix {
                         if (DatePicker.IsNull == true) { base.IsValid = false; }
                     }
                     if (MyField.DisplayType == "Button") {
-                        if ((ItemFieldValue == null) || (ItemFieldValue.ToString() == "")) { base.IsValid = false; }
+                        if ((SimpleButton.CommandArgument == null) || (SimpleButton.CommandArgument == "")) { base.IsValid = false; }
                     }
                     
                 }
