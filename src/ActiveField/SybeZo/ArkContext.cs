@@ -62,7 +62,7 @@ namespace GalvoRix {
             settings.OmitXmlDeclaration = true;
             settings.ConformanceLevel = ConformanceLevel.Fragment;
             StringWriter output = new StringWriter();
-            using (XmlReader input = XmlReader.Create(new StringReader(xml), new XmlReaderSettings() { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null }))
+            using (XmlReader input = XmlReader.Create(new StringReader(xml)))
             using (XmlWriter writer = XmlWriter.Create(output, settings)) {
                 transform.Transform(input, null, writer);
             }
