@@ -24,10 +24,11 @@ public static class Host
 
 	public static SPList List {
 		get {
+			string name = ListName;
 			lock (lists) {
-				if (!lists.ContainsKey(ListName))
-					lists[ListName] = new SPList();
-				return lists[ListName];
+				if (!lists.ContainsKey(name))
+					lists[name] = new SPList();
+				return lists[name];
 			}
 		}
 	}

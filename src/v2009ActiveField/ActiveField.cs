@@ -660,10 +660,13 @@ namespace GalvoRix
 		/// does not support value type
 		/// </remarks>
 		public override string GetFieldValueAsHtml(object value) {
-			if ((value == null) || (new BusinessQueryValue(value.ToString()).SavedValue == "")) {
+			if (value == null) {
 				return "";
 			} else {
 				BusinessQueryValue fieldVat = new BusinessQueryValue(value.ToString());
+				if (fieldVat.SavedValue == "") {
+					return "";
+				}
 				StringBuilder ret = new StringBuilder();
 				switch (DisplayType) {
 					case DISPLAYTYPE_CHECKBOXES:
