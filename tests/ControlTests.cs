@@ -8,8 +8,12 @@ using Xunit;
 /// </summary>
 public class ControlTests
 {
-	public const string Xsl = "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:output method='xml' omit-xml-declaration='yes'/><xsl:template match='/'>";
-	public const string End = "</xsl:template></xsl:stylesheet>";
+	const string XslHead = "<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform'><xsl:output method='xml' omit-xml-declaration='yes'/><xsl:template match='/'>";
+
+	// A stylesheet whose template writes the output given
+	public static string Text(string output) {
+		return XslHead + output + "</xsl:template></xsl:stylesheet>";
+	}
 	public const string Sql = "Driver={PostgreSQL Unicode};Server=localhost;Database=activefield;Uid=activefield;Pwd=activefield;";
 	public static readonly string Feed = Browser.Site + "feed.xml";
 
@@ -33,9 +37,9 @@ public class ControlTests
 	public void XmlSourceFetchedAndTransformed() {
 		string list;
 		Assert.Equal("=|red=Red|green=Green|blue=Blue", Options(NewForm(out list, "ctlWebServiceURL", Feed)));
-		string transformation = Xsl + "<select><xsl:for-each select='select/option[@value != \"green\"]'><option value='{@value}'><xsl:value-of select='.'/>*</option></xsl:for-each></select>" + End;
+		string transformation = Text("<select><xsl:for-each select='select/option[@value != \"green\"]'><option value='{@value}'><xsl:value-of select='.'/>*</option></xsl:for-each></select>");
 		Assert.Equal("=|red=Red*|blue=Blue*", Options(NewForm(out list, "ctlWebServiceURL", Feed, "ctlXSLT", transformation)));
-		Assert.Equal("=|a=Alpha|b=Beta", Options(NewForm(out list, "ctlXSLT", Xsl + "<select><option value='a'>Alpha</option><option value='b'>Beta</option></select>" + End)));
+		Assert.Equal("=|a=Alpha|b=Beta", Options(NewForm(out list, "ctlXSLT", Text("<select><option value='a'>Alpha</option><option value='b'>Beta</option></select>"))));
 	}
 
 	[Fact]
@@ -43,7 +47,7 @@ public class ControlTests
 		string list;
 		string[] sql = { "ctlDataSourceType", "ctlDataSourceTypeSQL", "ctlSQLConnectionString", Sql, "ctlSQLQuery", "select id, name from colours order by name" };
 		Assert.Equal("=|blue=Blue|green=Green|red=Red", Options(NewForm(out list, sql)));
-		string transformation = Xsl + "<select><xsl:for-each select='rowset/row[field[@name=\"id\"] != \"red\"]'><option value='{field[@name=\"id\"]}'><xsl:value-of select='field[@name=\"name\"]'/>!</option></xsl:for-each></select>" + End;
+		string transformation = Text("<select><xsl:for-each select='rowset/row[field[@name=\"id\"] != \"red\"]'><option value='{field[@name=\"id\"]}'><xsl:value-of select='field[@name=\"name\"]'/>!</option></xsl:for-each></select>");
 		Assert.Equal("=|blue=Blue!|green=Green!", Options(NewForm(out list, sql.Concat(new[] { "ctlXSLT", transformation }).ToArray())));
 	}
 
@@ -84,7 +88,7 @@ public class ControlTests
 		Assert.Contains("<input type=\"date\" name=\"ColourField$ctl00$c\" id=\"ColourField_ctl00_c\" />", form.Html);
 		Assert.Equal(new DateTime(2026, 12, 10).ToLongDateString(), Listed(form.Set("c", "2026-12-10").Click("Save")));
 
-		form = NewForm(out list, "ctlDisplayType", "ctlDisplayRaw", "ctlXSLT", Xsl + "<b>Hello</b>" + End);
+		form = NewForm(out list, "ctlDisplayType", "ctlDisplayRaw", "ctlXSLT", Text("<b>Hello</b>"));
 		Assert.Contains("<span id=\"ColourField_ctl00_c\"><b>Hello</b></span>", form.Html);
 		Assert.Equal("", Listed(form.Click("Save")));
 	}
@@ -111,7 +115,7 @@ public class ControlTests
 		for (int i = 0; i < types.Length; i++) {
 			Browser form = NewForm(out list, "ctlWebServiceURL", Feed, "ctlDisplayType", types[i]);
 			form.Set(i == 1 ? "c$1" : "c", i == 1 ? "on" : "green").Click("Save");
-			form.Open("Column.aspx?List=" + list + "&Field=Colour").Set("ctlWebServiceURL", "").Set("ctlXSLT", Xsl + "<select><option value='red'>Red</option><option value='blue'>Blue</option></select>" + End).Click("Save");
+			form.Open("Column.aspx?List=" + list + "&Field=Colour").Set("ctlWebServiceURL", "").Set("ctlXSLT", Text("<select><option value='red'>Red</option><option value='blue'>Blue</option></select>")).Click("Save");
 			form.Open("BehindLicence.aspx?Mode=Edit&ID=1&List=" + list);
 			Assert.Contains(expected[i], form.Html);
 		}

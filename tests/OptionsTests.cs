@@ -8,10 +8,6 @@ using static ControlTests;
 /// </summary>
 public class OptionsTests
 {
-	static string Text(string text) {
-		return Xsl + text + End;
-	}
-
 	[Fact]
 	public void RequiredFieldLeftEmptyIsRefused() {
 		string list;
