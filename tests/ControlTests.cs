@@ -114,10 +114,14 @@ public class ControlTests
 			"Unable to set value ';#Green;#<select><option value='green'>Green</option></select>;#' on field 'Colour' (RadioV)" };
 		for (int i = 0; i < types.Length; i++) {
 			Browser form = NewForm(out list, "ctlWebServiceURL", Feed, "ctlDisplayType", types[i]);
+			if (i == 1)
+				form.Set("c$0", "on");
 			form.Set(i == 1 ? "c$1" : "c", i == 1 ? "on" : "green").Click("Save");
 			form.Open("Column.aspx?List=" + list + "&Field=Colour").Set("ctlWebServiceURL", "").Set("ctlXSLT", Text("<select><option value='red'>Red</option><option value='blue'>Blue</option></select>")).Click("Save");
 			form.Open("BehindLicence.aspx?Mode=Edit&ID=1&List=" + list);
 			Assert.Contains(expected[i], form.Html);
+			if (i == 1)
+				Assert.Equal("<ul style='margin: 0px; padding: 0px; border: none;'><li>Red</li></ul>", Listed(form.Click("Save")));
 		}
 	}
 

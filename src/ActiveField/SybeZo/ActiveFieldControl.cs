@@ -1057,11 +1057,19 @@ row.style.display = 'none';
 			}
 		}
         
+        // The post back rebuilds the list without an INACTIVE choice; .NET ignores its posted index, Mono's CheckBoxList throws on it
+        class PostedCheckBoxList : CheckBoxList {
+            protected override bool LoadPostData(string postDataKey, System.Collections.Specialized.NameValueCollection postCollection) {
+                int index;
+                return (int.TryParse(postDataKey.Substring(postDataKey.LastIndexOf('$') + 1), out index) && index >= Items.Count) ? false : base.LoadPostData(postDataKey, postCollection);
+            }
+        }
+
         /// <summary>
         /// Creates a checkbox list based on a feed or an XML text.
         /// </summary>
         protected void CreateCheckboxes() {
-            CheckBoxList = new CheckBoxList();
+            CheckBoxList = new PostedCheckBoxList();
             CheckBoxList.TabIndex = this.TabIndex;
             CheckBoxList.CssClass = this.CssClass;
             CheckBoxList.ToolTip = ToolTip;
