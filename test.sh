@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # Builds everything and runs every test: in-process, and over HTTP against the example site started on a free port,
 # with the tests' own behind-the-licence page added to it for the run.
-set -eu
+set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build tests/ActiveField.Tests.csproj -nologo -v quiet
 cp tests/site/* example/
