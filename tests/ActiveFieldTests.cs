@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using GalvoRix;
 using Microsoft.SharePoint;
 using Xunit;
@@ -30,6 +31,18 @@ public class ActiveFieldTests
 		Assert.Equal("RadioH", field.DisplayType);
 		field.SetCustomProperty("DisplayType", "Date");
 		Assert.Equal("Date", field.DisplayType);
+	}
+
+	[Fact]
+	public void SettingsOfFieldsEditedAtOnceStayApart() {
+		Parallel.For(0, 8, n => {
+			for (int i = 0; i < 500; i++) {
+				ActiveField field = new ActiveField(new SPFieldCollection(), "Test");
+				field.WebServiceURL = "http://localhost/" + n;
+				Assert.Equal("http://localhost/" + n, field.WebServiceURL);
+				field.Update();
+			}
+		});
 	}
 
 	[Fact]

@@ -7,9 +7,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
 
-// One request at a time: ActiveField keeps settings being edited in static dictionaries, which concurrent saves would corrupt
-[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
-
 /// <summary>
 /// A browser of the example site (started by test.sh at SITE_URL): one session, the page last loaded and its form's values.
 /// </summary>

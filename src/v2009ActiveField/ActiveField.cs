@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Xml;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Web.UI;
 using Microsoft.SharePoint;
@@ -42,52 +43,52 @@ namespace GalvoRix
 		public const string YES = "Yes";
 		public const string NO = "No";
 
-		private static Dictionary<string, string> customWebServiceURL
-			= new Dictionary<string, string>();
-		private static Dictionary<string, string> customFieldIdSuffix
-			= new Dictionary<string, string>();
-		private static Dictionary<string, string> customMaxHeight
-			= new Dictionary<string, string>();
-		private static Dictionary<string, string> customMaxWidth
-			= new Dictionary<string, string>();
-		private static Dictionary<string, string> customAutoPostBack
-			= new Dictionary<string, string>();
-		private static Dictionary<string, string> customTypeAhead
-			= new Dictionary<string, string>();
-		private static Dictionary<string, string> customAllowEdit
-			= new Dictionary<string, string>();
-		private static Dictionary<string, string> customCoverPageOnPostBack
-			= new Dictionary<string, string>();
-		private static Dictionary<string, string> customDefaultValueURL
-			= new Dictionary<string, string>();
-		private static Dictionary<string, string> customDefaultValueXSL
-			= new Dictionary<string, string>();
-		private static Dictionary<string, string> customXSLT
-			= new Dictionary<string, string>();
-		private static Dictionary<string, string> customOverwritePolicy
-			= new Dictionary<string, string>();
-		private static Dictionary<string, string> customDisplayType
-			= new Dictionary<string, string>();
-		private static Dictionary<string, string> customDataSourceType
-			= new Dictionary<string, string>();
-		private static Dictionary<string, string> customSQLConnectionString
-			= new Dictionary<string, string>();
-		private static Dictionary<string, string> customValidationCondition
-			= new Dictionary<string, string>();
-		private static Dictionary<string, string> customTextMask
-			= new Dictionary<string, string>();
-		private static Dictionary<string, string> customToolTip
-			= new Dictionary<string, string>();
-		private static Dictionary<string, string> customValidationMessage
-			= new Dictionary<string, string>();
-		private static Dictionary<string, string> customSQLQuery
-			= new Dictionary<string, string>();
-		private static Dictionary<string, string> customAllowFilter
-			= new Dictionary<string, string>();
-		private static Dictionary<string, string> customDynamicLabel
-			= new Dictionary<string, string>();
-		private static Dictionary<string, string> customHelp
-			= new Dictionary<string, string>();
+		private static IDictionary<string, string> customWebServiceURL
+			= new ConcurrentDictionary<string, string>();
+		private static IDictionary<string, string> customFieldIdSuffix
+			= new ConcurrentDictionary<string, string>();
+		private static IDictionary<string, string> customMaxHeight
+			= new ConcurrentDictionary<string, string>();
+		private static IDictionary<string, string> customMaxWidth
+			= new ConcurrentDictionary<string, string>();
+		private static IDictionary<string, string> customAutoPostBack
+			= new ConcurrentDictionary<string, string>();
+		private static IDictionary<string, string> customTypeAhead
+			= new ConcurrentDictionary<string, string>();
+		private static IDictionary<string, string> customAllowEdit
+			= new ConcurrentDictionary<string, string>();
+		private static IDictionary<string, string> customCoverPageOnPostBack
+			= new ConcurrentDictionary<string, string>();
+		private static IDictionary<string, string> customDefaultValueURL
+			= new ConcurrentDictionary<string, string>();
+		private static IDictionary<string, string> customDefaultValueXSL
+			= new ConcurrentDictionary<string, string>();
+		private static IDictionary<string, string> customXSLT
+			= new ConcurrentDictionary<string, string>();
+		private static IDictionary<string, string> customOverwritePolicy
+			= new ConcurrentDictionary<string, string>();
+		private static IDictionary<string, string> customDisplayType
+			= new ConcurrentDictionary<string, string>();
+		private static IDictionary<string, string> customDataSourceType
+			= new ConcurrentDictionary<string, string>();
+		private static IDictionary<string, string> customSQLConnectionString
+			= new ConcurrentDictionary<string, string>();
+		private static IDictionary<string, string> customValidationCondition
+			= new ConcurrentDictionary<string, string>();
+		private static IDictionary<string, string> customTextMask
+			= new ConcurrentDictionary<string, string>();
+		private static IDictionary<string, string> customToolTip
+			= new ConcurrentDictionary<string, string>();
+		private static IDictionary<string, string> customValidationMessage
+			= new ConcurrentDictionary<string, string>();
+		private static IDictionary<string, string> customSQLQuery
+			= new ConcurrentDictionary<string, string>();
+		private static IDictionary<string, string> customAllowFilter
+			= new ConcurrentDictionary<string, string>();
+		private static IDictionary<string, string> customDynamicLabel
+			= new ConcurrentDictionary<string, string>();
+		private static IDictionary<string, string> customHelp
+			= new ConcurrentDictionary<string, string>();
 
 		public ActiveField(SPFieldCollection fields, string fieldName)
 			: base(fields, fieldName) {
