@@ -40,7 +40,7 @@ public class OptionsTests
 		Assert.Equal("blue", NewForm(out list, "ctlWebServiceURL", Feed, "ctlDefaultValueXSL", Text("blue")).Value("c"));
 		Assert.Equal("green", NewForm(out list, "ctlWebServiceURL", Feed, "ctlDefaultValueURL", Feed, "ctlDefaultValueXSL", Text("<xsl:value-of select='select/option[2]/@value'/>")).Value("c"));
 		Assert.Contains("<option value=\"navy\">Navy</option>", NewForm(out list, "ctlDisplayType", "ctlDisplayTextBox", "ctlDefaultValueURL", Browser.Site + "shades.xml").Value("c"));
-		Assert.Contains("Cannot find new default value 'pink' in field 'Colour'", NewForm(out list, "ctlWebServiceURL", Feed, "ctlDefaultValueXSL", Text("pink")).Html);
+		Assert.Contains("Cannot find new default value &#39;&lt;i&gt;pink&lt;/i&gt;&#39; in field &#39;Colour&#39;", NewForm(out list, "ctlWebServiceURL", Feed, "ctlDefaultValueXSL", Text("<i>pink</i>")).Html);
 	}
 
 	[Fact]
@@ -72,11 +72,11 @@ public class OptionsTests
 	[Fact]
 	public void PresentationSettings() {
 		string list;
-		Browser form = NewForm(out list, "ctlWebServiceURL", Feed, "ctlToolTip", "Pick one", "ctlMaxWidth", "150px", "ctlMaxHeight", "90px", "ctlHelp", "Ask \"Bob\"", "ctlDynamicLabel", Text("Colour please"));
+		Browser form = NewForm(out list, "ctlWebServiceURL", Feed, "ctlToolTip", "Pick one", "ctlMaxWidth", "150px", "ctlMaxHeight", "90px", "ctlHelp", "Don't ask \"Bob\"", "ctlDynamicLabel", Text("Colour's name"));
 		Assert.Contains("<select name=\"ColourField$ctl00$c\" id=\"ColourField_ctl00_c\" title=\"Pick one\" style=\"width:150px;\">", form.Html);
 		Assert.Contains("<DIV style='OVERFLOW-Y:scroll; height: 90px; '>", form.Html);
-		Assert.Contains("onclick='alert(\"Ask \\\"Bob\\\"\");'><img alt='Ask \"Bob\"' align='absmiddle' border='0' src='/_layouts/images/hhelp.gif' />", form.Html);
-		Assert.Contains("row.children[0].innerHTML = 'Colour please';", form.Html);
+		Assert.Contains("onclick='alert(\"Don\\u0027t ask \\\"Bob\\\"\");'><img alt='Don&#39;t ask &quot;Bob&quot;' align='absmiddle' border='0' src='/_layouts/images/hhelp.gif' />", form.Html);
+		Assert.Contains("row.children[0].innerHTML = 'Colour\\u0027s name';", form.Html);
 	}
 
 	[Fact]
@@ -113,9 +113,9 @@ public class OptionsTests
 	public void TypeAheadListsEarlierValuesAndTheScriptIsServed() {
 		string list;
 		Browser form = NewForm(out list, "ctlDisplayType", "ctlDisplayTextBox", "ctlMaxHeight", "60px", "ctlTypeAhead", "on");
-		form.Set("c", "Bank of York\nABC").Click("Save").Open("BehindLicence.aspx?List=" + list).Set("c", "ABC").Click("Save").Open("BehindLicence.aspx?List=" + list);
+		form.Set("c", "Bank of York\nABC").Click("Save").Open("BehindLicence.aspx?List=" + list).Set("c", "ABC\nO'Brien</script>").Click("Save").Open("BehindLicence.aspx?List=" + list);
 		Assert.Contains("<script type=\"text/javascript\" src=\"/_layouts/ActiveField/ActiveField.js\"></script>", form.Html);
-		Assert.Contains("document.getElementById('ColourField_ctl00_c').typeahead[0] = 'Bank of York';document.getElementById('ColourField_ctl00_c').typeahead[1] = 'ABC';\n</script>", form.Html.Replace("\r", ""));
+		Assert.Contains("document.getElementById('ColourField_ctl00_c').typeahead[0] = 'Bank of York';document.getElementById('ColourField_ctl00_c').typeahead[1] = 'ABC';document.getElementById('ColourField_ctl00_c').typeahead[2] = 'O\\u0027Brien\\u003c/script\\u003e';\n</script>", form.Html.Replace("\r", ""));
 		Assert.Contains("function TypeAhead(textbox, promptDiv)", form.Open("_layouts/ActiveField/ActiveField.js").Html);
 	}
 }

@@ -494,7 +494,7 @@ namespace GalvoRix {
                                     string taTrimmedValue = taValue.Trim();
                                     if (taAdded[taTrimmedValue] == null)
                                     {
-                                        typeAheadScript = typeAheadScript + "document.getElementById('" + SimpleTextBox.ClientID + "').typeahead[" + taCounter + "] = '" + taTrimmedValue + "';";
+                                        typeAheadScript = typeAheadScript + "document.getElementById('" + SimpleTextBox.ClientID + "').typeahead[" + taCounter + "] = '" + HttpUtility.JavaScriptStringEncode(taTrimmedValue) + "';";
                                         taAdded[taTrimmedValue] = true;
                                         taCounter++;
                                     }
@@ -548,7 +548,7 @@ function findParentTag(base, tagName) {
 var row = findParentTag(document.getElementById('BaseAnchor_" + MyField.PropertyID + "_" + MyField.InternalName + @"'), 'TR');
 //removeChildrenFromNode(row.children[0]);
 //row.children[0].style.display = 'none';
-row.children[0].innerHTML = '" + ArkContext.Instance.GetTransformedRoot(MyField.DynamicLabel) + @"';
+row.children[0].innerHTML = '" + HttpUtility.JavaScriptStringEncode(ArkContext.Instance.GetTransformedRoot(MyField.DynamicLabel)) + @"';
 </script>
                 ")); 
                 }
@@ -1285,7 +1285,7 @@ row.style.display = 'none';
         public System.Web.UI.Control GetHelpControl(string HelpXSL) {
             string GeneratedValue = ArkContext.Instance.GetTransformedRoot(HelpXSL);
             System.Web.UI.LiteralControl lc = new System.Web.UI.LiteralControl(@"
-<a href='javascript:void(0)' alt='" + GeneratedValue + @"' onclick='alert(""" + GeneratedValue.Replace(@"""", @"\""") + @""");'><img alt='" + GeneratedValue + @"' align='absmiddle' border='0' src='/_layouts/images/hhelp.gif' /></a>
+<a href='javascript:void(0)' alt='" + SPHttpUtility.HtmlEncode(GeneratedValue) + @"' onclick='alert(""" + HttpUtility.JavaScriptStringEncode(GeneratedValue) + @""");'><img alt='" + SPHttpUtility.HtmlEncode(GeneratedValue) + @"' align='absmiddle' border='0' src='/_layouts/images/hhelp.gif' /></a>
             ");
 
             return lc;
@@ -1301,8 +1301,8 @@ row.style.display = 'none';
         protected string GetExceptionHtml(Exception ex) {
             if (ex == null) { return ""; }
             return 
-                "<b>Error:</b> <div>" + ex.Message.Replace("\n", "<br />\n") + "</div>" +
-                "<div style='border-bottom: solid 1px #000000; padding-left: 20px;'>" + (ex.StackTrace ?? "").Replace("\n", "<br />\n") + "</div>" +
+                "<b>Error:</b> <div>" + (ex is LicenseException ? ex.Message : SPHttpUtility.HtmlEncode(ex.Message)).Replace("\n", "<br />\n") + "</div>" +
+                "<div style='border-bottom: solid 1px #000000; padding-left: 20px;'>" + SPHttpUtility.HtmlEncode(ex.StackTrace ?? "").Replace("\n", "<br />\n") + "</div>" +
                 "\n" + GetExceptionHtml(ex.InnerException) + "<br />";
         }
 
