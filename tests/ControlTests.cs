@@ -111,7 +111,7 @@ public class ControlTests
 		string list;
 		string[] types = { "ctlDisplayDropDown", "ctlDisplayCheckboxes", "ctlDisplayRadioV" };
 		string[] expected = { "<option selected=\"selected\" value=\"green\">Green (INACTIVE)</option>", "checked=\"checked\" value=\"green\" /><label for=\"ColourField_ctl00_c_2\">Green (INACTIVE)</label>",
-			"Unable to set value ';#Green;#<select><option value='green'>Green</option></select>;#' on field 'Colour' (RadioV)" };
+			"value=\"green\" checked=\"checked\" /><label for=\"ColourField_ctl00_c_2\">Green (INACTIVE)</label>" };
 		for (int i = 0; i < types.Length; i++) {
 			Browser form = NewForm(out list, "ctlWebServiceURL", Feed, "ctlDisplayType", types[i]);
 			if (i == 1)

@@ -311,7 +311,15 @@ namespace GalvoRix {
 							x.LoadXml(activeValue.SavedValue.Replace("&", "&amp;"));
 							string strValue = x.SelectSingleNode("/select/option[1]").Attributes["value"].Value;
 							RadioList.ClearSelection();
-							RadioList.Items.FindByValue(strValue).Selected = true;
+							ListItem li3 = RadioList.Items.FindByValue(strValue);
+                            if (li3 == null)
+                            {
+                                RadioList.Items.Add(new ListItem(x.SelectSingleNode("/select/option[1]").InnerText + " (INACTIVE)", strValue) { Selected = true });
+                            }
+                            else
+                            {
+                                li3.Selected = true;
+                            }
 							break;
 						case ("Button"):
 							x.LoadXml(activeValue.SavedValue.Replace("&", "&amp;"));
