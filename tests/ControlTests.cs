@@ -46,9 +46,9 @@ public class ControlTests
 	public void SqlSourceRowsWithAndWithoutTransformation() {
 		string list;
 		string[] sql = { "ctlDataSourceType", "ctlDataSourceTypeSQL", "ctlSQLConnectionString", Sql, "ctlSQLQuery", "select id, name from colours order by name" };
-		Assert.Equal("=|blue=Blue|green=Green|red=Red", Options(NewForm(out list, sql)));
+		Assert.Equal("=|blue=Blue|green=Green|red=Red|rose&amp;gold=Rose &amp; Gold &lt;O&#39;Neil&#39;s&gt;", Options(NewForm(out list, sql)));
 		string transformation = Text("<select><xsl:for-each select='rowset/row[field[@name=\"id\"] != \"red\"]'><option value='{field[@name=\"id\"]}'><xsl:value-of select='field[@name=\"name\"]'/>!</option></xsl:for-each></select>");
-		Assert.Equal("=|blue=Blue!|green=Green!", Options(NewForm(out list, sql.Concat(new[] { "ctlXSLT", transformation }).ToArray())));
+		Assert.Equal("=|blue=Blue!|green=Green!|rose&amp;gold=Rose &amp; Gold &lt;O&#39;Neil&#39;s&gt;!", Options(NewForm(out list, sql.Concat(new[] { "ctlXSLT", transformation }).ToArray())));
 	}
 
 	[Fact]

@@ -10,5 +10,5 @@ CREATE DATABASE activefield OWNER activefield;
 SQL
 PGPASSWORD=activefield psql -q -h localhost -U activefield activefield <<'SQL'
 CREATE TABLE colours (id text, name text);
-INSERT INTO colours VALUES ('red', 'Red'), ('green', 'Green'), ('blue', 'Blue');
+INSERT INTO colours VALUES ('red', 'Red'), ('green', 'Green'), ('blue', 'Blue'), ('rose&gold', 'Rose & Gold <O''Neil''s>');
 SQL

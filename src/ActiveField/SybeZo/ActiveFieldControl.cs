@@ -1122,27 +1122,28 @@ row.style.display = 'none';
                     OdbcConnection cn;
                     OdbcCommand cmd;
                     OdbcDataReader dr;
-			        cn = new OdbcConnection(MyField.SQLConnectionString);
-                    cn.Open();
-                    cmd = cn.CreateCommand();
-                    cmd.CommandText = MyField.SQLQuery;
-                    dr = cmd.ExecuteReader();
-                    if ((MyField.XSLT == null) || (MyField.XSLT == "")) {
-                        while(dr.Read()) {
-						    sb.Append("<option value='" + dr.GetString(0) + "'>" + dr.GetString(1) + "</option>");
-					    }
-					    returnFeed = "<select>" +sb.ToString() + "</select>";
-				    } else {
-					    while(dr.Read()) {
-				            sb.Append("<row>");
-						    for (int i = 0; i <= dr.FieldCount - 1; i++) {
-						        sb.Append("<field name='" + dr.GetName(i) + "'>" + dr.GetString(i) + "</field>");
+			        using (cn = new OdbcConnection(MyField.SQLConnectionString)) {
+                        cn.Open();
+                        cmd = cn.CreateCommand();
+                        cmd.CommandText = MyField.SQLQuery;
+                        dr = cmd.ExecuteReader();
+                        if ((MyField.XSLT == null) || (MyField.XSLT == "")) {
+                            while(dr.Read()) {
+							    sb.Append("<option value='" + System.Security.SecurityElement.Escape(dr.GetString(0)) + "'>" + System.Security.SecurityElement.Escape(dr.GetString(1)) + "</option>");
 						    }
-				            sb.Append("</row>");
+						    returnFeed = "<select>" +sb.ToString() + "</select>";
+					    } else {
+						    while(dr.Read()) {
+					            sb.Append("<row>");
+							    for (int i = 0; i <= dr.FieldCount - 1; i++) {
+							        sb.Append("<field name='" + dr.GetName(i) + "'>" + System.Security.SecurityElement.Escape(dr.GetString(i)) + "</field>");
+							    }
+					            sb.Append("</row>");
+						    }
+						    returnFeed = ArkContext.Instance.Transform("<rowset>" + sb.ToString() + "</rowset>", MyField.XSLT);
 					    }
-					    returnFeed = ArkContext.Instance.Transform("<rowset>" + sb.ToString() + "</rowset>", MyField.XSLT);
-				    }
-				    cn.Close();
+					    cn.Close();
+                    }
                     break;
                 case ("xml"):
                     if ((newWebServiceURL == null) || (newWebServiceURL == "")) {
