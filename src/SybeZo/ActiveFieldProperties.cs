@@ -697,6 +697,21 @@ function OnClickDataSourceType() {
                     case "ctlDynamicLabel":
                         control = ctlDynamicLabel;
                         break;
+                    case "ctlSQLConnectionString":
+                        control = ctlSQLConnectionString;
+                        break;
+                    case "ctlSQLQuery":
+                        control = ctlSQLQuery;
+                        break;
+                    case "ctlTextMask":
+                        control = ctlTextMask;
+                        break;
+                    case "ctlValidationCondition":
+                        control = ctlValidationCondition;
+                        break;
+                    case "ctlToolTip":
+                        control = ctlToolTip;
+                        break;
                     default:
                         throw new Exception("Unable to find control");
                 }

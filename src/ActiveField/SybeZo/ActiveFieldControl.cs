@@ -934,8 +934,10 @@ row.style.display = 'none';
                 SimpleButton.Text = xn.InnerText;
             } else {
                 XmlNode xn = GetNextElementInFeed(null);
-                SimpleButton.CommandArgument = xn.Attributes["value"].Value;
-                SimpleButton.Text = xn.InnerText;
+                if (xn != null) {
+                    SimpleButton.CommandArgument = xn.Attributes["value"].Value;
+                    SimpleButton.Text = xn.InnerText;
+                }
             }
 
             if (Height != "") {
@@ -1156,10 +1158,10 @@ row.style.display = 'none';
                                 HttpWebRequest myWebRequest = (HttpWebRequest)WebRequest.Create(newWebServiceURL);
                                 myWebRequest.Credentials = CredentialCache.DefaultCredentials;
                                 myWebRequest.Method = "GET";
-                                HttpWebResponse myWebResponse = (HttpWebResponse)myWebRequest.GetResponse();
-                                System.IO.StreamReader sr = new System.IO.StreamReader(myWebResponse.GetResponseStream());
-                                returnFeed = sr.ReadToEnd();
-                                myWebResponse.Close();
+                                using (HttpWebResponse myWebResponse = (HttpWebResponse)myWebRequest.GetResponse()) {
+                                    System.IO.StreamReader sr = new System.IO.StreamReader(myWebResponse.GetResponseStream());
+                                    returnFeed = sr.ReadToEnd();
+                                }
                                 Page.Cache[uniqueFieldID] = returnFeed;
                                 returnFeed = ArkContext.Instance.Transform(returnFeed, MyField.XSLT);
                             } catch {
@@ -1193,7 +1195,7 @@ row.style.display = 'none';
             }
 
             foreach (XmlNode xn in xnl) {
-                if ((xn.Attributes[0] != null) && (xn.InnerText != null) && (xn.Attributes["value"].Value != null)) {
+                if ((xn.Attributes["value"] != null) && (xn.InnerText != null)) {
                     Items.Add(new ListItem(xn.InnerText, xn.Attributes["value"].Value));
                 }
             }
@@ -1218,7 +1220,7 @@ row.style.display = 'none';
             if (CurrentValue == null) {
                 returnNode = x.SelectSingleNode("/select/option[1]");
             } else {
-                returnNode = x.SelectSingleNode("/select/option[@value = '" + CurrentValue + "']/following-sibling::option[1]");
+                returnNode = x.SelectSingleNode("/select/option[@value = concat('" + CurrentValue.Replace("'", "', \"'\", '") + "', '')]/following-sibling::option[1]");
             }
             if (returnNode == null) {
                 if (CurrentValue == null) {
@@ -1257,16 +1259,16 @@ row.style.display = 'none';
                             HttpWebRequest myWebRequest = (HttpWebRequest)WebRequest.Create(realDefaultValueURL);
                             myWebRequest.Credentials = CredentialCache.DefaultCredentials;
                             myWebRequest.Method = "GET";
-                            HttpWebResponse myWebResponse = (HttpWebResponse)myWebRequest.GetResponse();
-                            System.IO.StreamReader sr = new System.IO.StreamReader(myWebResponse.GetResponseStream());
-                            if ((MyField.DefaultValueXSL != null) && (MyField.DefaultValueXSL != "")) {
-                                returnDefaultValue = ArkContext.Instance.Transform(sr.ReadToEnd(), MyField.DefaultValueXSL);
-                            } else {
-                                returnDefaultValue = sr.ReadToEnd();
+                            using (HttpWebResponse myWebResponse = (HttpWebResponse)myWebRequest.GetResponse()) {
+                                System.IO.StreamReader sr = new System.IO.StreamReader(myWebResponse.GetResponseStream());
+                                if ((MyField.DefaultValueXSL != null) && (MyField.DefaultValueXSL != "")) {
+                                    returnDefaultValue = ArkContext.Instance.Transform(sr.ReadToEnd(), MyField.DefaultValueXSL);
+                                } else {
+                                    returnDefaultValue = sr.ReadToEnd();
+                                }
                             }
-                            myWebResponse.Close();
                         } catch {
-                            returnDefaultValue = "";
+                            return null;
                         }
                     }
                     if (MyField.OverwritePolicy == "WhenChangedValue") {
