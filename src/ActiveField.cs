@@ -664,8 +664,8 @@ namespace GalvoRix
 			if (value == null) {
 				return "";
 			} else {
-				BusinessQueryValue fieldVat = new BusinessQueryValue(value.ToString());
-				if (fieldVat.SavedValue == "") {
+				BusinessQueryValue fieldValue = new BusinessQueryValue(value.ToString());
+				if (fieldValue.SavedValue == "") {
 					return "";
 				}
 				StringBuilder ret = new StringBuilder();
@@ -673,7 +673,7 @@ namespace GalvoRix
 					case DISPLAYTYPE_CHECKBOXES:
 						XmlDocument doc = new XmlDocument();
 						doc.XmlResolver = null;
-						string savedValue = fieldVat.SavedValue;
+						string savedValue = fieldValue.SavedValue;
 						savedValue = savedValue.Replace("&", "&amp;");
 						doc.LoadXml(savedValue);
 
@@ -691,7 +691,7 @@ namespace GalvoRix
 					case DISPLAYTYPE_RADIOV:
 						XmlDocument oneDoc = new XmlDocument();
 						oneDoc.XmlResolver = null;
-						string oneSavedValue = fieldVat.SavedValue;
+						string oneSavedValue = fieldValue.SavedValue;
 						oneSavedValue = oneSavedValue.Replace("&", "&amp;");
 						oneDoc.LoadXml(oneSavedValue);
 
@@ -701,15 +701,15 @@ namespace GalvoRix
 						}
 						break;
 					case DISPLAYTYPE_TEXTBOX:
-						ret.Append(SPHttpUtility.HtmlEncode(fieldVat.SavedValue.Trim()).Replace("\n", "<br />"));
+						ret.Append(SPHttpUtility.HtmlEncode(fieldValue.SavedValue.Trim()).Replace("\n", "<br />"));
 						break;
 					case DISPLAYTYPE_DATE:
-						ret.Append(SPHttpUtility.HtmlEncode(fieldVat.SavedValue.Trim()).Replace("\n", "<br />"));
+						ret.Append(SPHttpUtility.HtmlEncode(fieldValue.SavedValue.Trim()).Replace("\n", "<br />"));
 						break;
 					case DISPLAYTYPE_DROPDOWN:
 						XmlDocument plainDoc = new XmlDocument();
 						plainDoc.XmlResolver = null;
-						string plainSavedValue = fieldVat.SavedValue;
+						string plainSavedValue = fieldValue.SavedValue;
 						plainSavedValue = plainSavedValue.Replace("&", "&amp;");
 						plainDoc.LoadXml(plainSavedValue);
 

@@ -1240,8 +1240,8 @@ row.style.display = 'none';
         		}
         	}
         	string realDefaultValueURL = ArkContext.Instance.GetTransformedRoot(MyField.DefaultValueURL);
-            string AllowEditedit = ArkContext.Instance.GetTransformedRoot(MyField.AllowEdit).Trim();
-            if (AllowEditedit != "immutable") {
+            string strAllowEdit = ArkContext.Instance.GetTransformedRoot(MyField.AllowEdit).Trim();
+            if (strAllowEdit != "immutable") {
                 if  (
                          (
                              (MyField.OverwritePolicy == "WhenChanged") && 
