@@ -110,8 +110,7 @@ namespace GalvoRix
 		 /// </summary>
 		public string PropertyID {
 			get {
-				string retValue = (SPContext.Current != null) ?SPContext.Current.GetHashCode().ToString() : Id.ToString();
-				return retValue;
+				return (SPContext.Current != null) ?SPContext.Current.GetHashCode().ToString() : Id.ToString();
 			}
 		}
 

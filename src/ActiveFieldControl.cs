@@ -497,7 +497,7 @@ namespace GalvoRix {
 
                             if (taString != null)
                             {
-                                foreach (string taValue in taString.Split(Char.Parse("\n")))
+                                foreach (string taValue in taString.Split('\n'))
                                 {
                                     string taTrimmedValue = taValue.Trim();
                                     if (taAdded[taTrimmedValue] == null)
@@ -1295,11 +1295,9 @@ row.style.display = 'none';
         
         public System.Web.UI.Control GetHelpControl(string HelpXSL) {
             string GeneratedValue = ArkContext.Instance.GetTransformedRoot(HelpXSL);
-            System.Web.UI.LiteralControl lc = new System.Web.UI.LiteralControl(@"
+            return new System.Web.UI.LiteralControl(@"
 <a href='javascript:void(0)' alt='" + SPHttpUtility.HtmlEncode(GeneratedValue) + @"' onclick='alert(""" + HttpUtility.JavaScriptStringEncode(GeneratedValue) + @""");'><img alt='" + SPHttpUtility.HtmlEncode(GeneratedValue) + @"' align='absmiddle' border='0' src='/_layouts/images/hhelp.gif' /></a>
             ");
-
-            return lc;
         }
 
         protected void TrapError(Exception ex, bool StopProcessing) {
